@@ -178,6 +178,7 @@ namespace TcuRead
             int fileCountToGet = endIndex - startIndex + 1;
             for (int idx = startIndex; idx <= endIndex; idx++)
             {
+                if (this.shouldStop) { this.stoppedByTheUser = true; break; }
                 // Get one file
                 returnValue = GetOneFile((uint)idx, (idx == (totalCount - 1)));
                 if (returnValue <= 0)
@@ -207,8 +208,8 @@ namespace TcuRead
 
                 string pureFileName = Encoding.UTF8.GetString(this.respBytes, this.respBytes.Length - (int)this.respParameter1, (int)this.respParameter1);
 
-                string saveFileName = this.path + pureFileName + ".xml" + "   ";
-                Debug(Form1.languageMsgs[(8 + Form1.languageOffset)] + " " + saveFileName);
+                string saveFileName = this.path + pureFileName + ".xml";
+                Debug(Form1.languageMsgs[(8 + Form1.languageOffset)] + " " + saveFileName + "   ");
 
                 // Get file content
                 returnValue = ExchangeMessages("GFC", fileIndex, 0, null, 5000, true);
