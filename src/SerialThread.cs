@@ -151,7 +151,7 @@ namespace TcuRead
             UpdateMainStatus(4, (int)this.respParameter0, 0, null);
 
             // Return
-            return (int)this.respParameter0;
+            return 1;
         }
         public int GetFilesContent()
         {
@@ -166,7 +166,7 @@ namespace TcuRead
             }
             int totalCount = (int)this.respParameter0;
             UpdateMainStatus(4, totalCount, 0, null);
-            if (totalCount == 0) return 0;
+            if (totalCount == 0) return 1;
 
             // What files are required?
             if ((int)this.p0 >= totalCount)  this.p0 = (uint)(totalCount - 1);
@@ -252,10 +252,12 @@ namespace TcuRead
         {
             try
             {
-                FileStream outFile = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                outFile.Write(bytes0, 0, bytes0.Length);
-                outFile.Write(bytes1, 0, bytes1.Length);
-                outFile.Close();
+                using (FileStream outFile = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+                {
+                    outFile.Write(bytes0, 0, bytes0.Length);
+                    outFile.Write(bytes1, 0, bytes1.Length);
+                    outFile.Close();
+                }
                 return true;
             }
             catch
@@ -267,9 +269,11 @@ namespace TcuRead
         {
             try
             {
-                FileStream outFile = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                outFile.Write(bytes, 0, bytes.Length);
-                outFile.Close();
+                using (FileStream outFile = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+                {
+                    outFile.Write(bytes, 0, bytes.Length);
+                    outFile.Close();
+                }
                 return true;
             }
             catch
@@ -450,7 +454,6 @@ namespace TcuRead
             try
             {
                 // Set buffer variables
-                int readCount;
                 byte[] len_bytes = new byte[4];
                 for (uint i = 0; i < 4; i++)
                 {
@@ -471,7 +474,7 @@ namespace TcuRead
                     len_bytes[i] = (byte)(port.ReadByte());
                 }
                 UInt32 sum = ByteArrayToUintLittleEndian(len_bytes, 0);
-                CRC32.Calculate(this.respBytes, 0, readCount);
+                if (CRC32.Calculate(this.respBytes, 0, readCount) != sum) return -1;
 
                 return readCount;
             }

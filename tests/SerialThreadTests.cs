@@ -115,6 +115,31 @@ namespace TcuRead.Tests
         }
 
         [Fact]
+        public void Status_WithABlockChangedOnTheLine_IsAnError()
+        {
+            // A device whose status block has one byte changed after its CRC32 was taken
+            new Thread(() =>
+            {
+                using (FileStream input = new FileStream(deviceLine, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream output = new FileStream(deviceLine, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                {
+                    while (input.ReadByte() != '>') { }
+                    byte[] block = Encoding.ASCII.GetBytes("TCU");
+                    byte[] sum = BitConverter.GetBytes(CRC32.Calculate(block, 0, block.Length));
+                    block[0] = (byte)'X';
+                    byte[] answer = Encoding.ASCII.GetBytes("<GST;0;0>").Concat(BitConverter.GetBytes(block.Length)).Concat(block).Concat(sum).ToArray();
+                    output.Write(answer, 0, answer.Length);
+                    output.Flush();
+                    Thread.Sleep(1000);
+                }
+            }) { IsBackground = true }.Start();
+            string text = Run(SerialThread.AC_GET_STATUS, 0, 0, false);
+
+            Assert.DoesNotContain("XCU", text);
+            Assert.EndsWith("ERROR!!!\r\n\r\n", text);
+        }
+
+        [Fact]
         public void PortNameNotStartingWithCom_CannotBeOpen()
         {
             string text = Run(SerialThread.AC_GET_STATUS, 0, 0, true, "TTY" + portName);
