@@ -490,7 +490,7 @@ namespace TcuRead
             uint intValue = 0;
             for (short i = 0; i < 4; i++)
             {
-                intValue = (intValue << 8) | (((uint)src[offset + i]) & 0xff);
+                intValue = (intValue << 8) | src[offset + i];
             }
             return intValue;
         }
@@ -507,7 +507,7 @@ namespace TcuRead
             uint intValue = 0;
             for (short i = 3; i >= 0; i--)
             {
-                intValue = (intValue << 8) | (((uint)src[offset + i]) & 0xff);
+                intValue = (intValue << 8) | src[offset + i];
             }
             return intValue;
         }
