@@ -328,10 +328,9 @@ namespace TcuRead
             int srcDataLen = 0;
             try
             {
-                // Calculate checksum and length of data if present
+                // Length of data if present
                 if (cmdData != null)
                 {
-                    CRC32.Calculate(cmdData, 0, cmdData.Length);
                     srcDataLen = cmdData.Length;
                 }
                 port.ReadTimeout = (int)rcvTimeOut;
