@@ -223,14 +223,12 @@ namespace TcuRead
                         if (finishXmlRecord)
                         {
                             byte[] endTag = Encoding.ASCII.GetBytes("</ROWS>");
-                            bool res = SaveBinaryFile(this.respBytes, endTag, saveFileName);
-                            return res ? 1 : -2;
+                            return SaveBinaryFile(this.respBytes, endTag, saveFileName) ? 1 : -2;
                         }
                         // Middle records...
                         else
                         {
-                            bool res = SaveBinaryFile(this.respBytes, saveFileName);
-                            return res ? 1 : -2;
+                            return SaveBinaryFile(this.respBytes, saveFileName) ? 1 : -2;
                         }
                     }
                     else
